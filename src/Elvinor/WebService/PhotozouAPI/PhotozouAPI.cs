@@ -17,7 +17,7 @@ namespace Elvinor.WebService.PhotozouAPI
 	/// </summary>
 	public class PhotozouAPI
 	{
-		private const string APIURL = "https://api.photozou.jp/rest/";	// フォト蔵のAPI
+		private static readonly string APIURL = Environment.GetEnvironmentVariable( "PHOTOZOU_API_URL" ) ?? "https://api.photozou.jp/rest/";	// フォト蔵のAPI（環境変数で変更できる）
 
 		/// <summary>
 		/// アルバムのURLを返す
@@ -210,9 +210,9 @@ namespace Elvinor.WebService.PhotozouAPI
 
 			// 最後にもう一回
 			stringBuilder.Length = 0;
-			// The closing delimiter is written as "--boundary" without the trailing "--" that ends
-			// a multipart body.
-			stringBuilder.AppendFormat( "--{0}\r\n", boundary );
+			// The closing delimiter follows the file's bytes on a new line and ends with "--", as
+			// a multipart body requires.
+			stringBuilder.AppendFormat( "\r\n--{0}--\r\n", boundary );
 
 			// こっちはこのまま
 			byte[] footerDataBinary = Encoding.UTF8.GetBytes( stringBuilder.ToString() );

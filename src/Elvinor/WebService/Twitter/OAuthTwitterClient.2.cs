@@ -18,9 +18,9 @@ namespace Elvinor.WebService.Twitter
             /// <summary>
             /// Twitterの各URL
             /// </summary>
-            const string REQUEST_TOKEN = @"https://twitter.com/oauth/request_token";
-            const string AUTHORIZE = @"https://twitter.com/oauth/authorize";
-            const string ACCESS_TOKEN = @"https://twitter.com/oauth/access_token";
+            static readonly string REQUEST_TOKEN = TwitterBaseURL + "oauth/request_token";
+            static readonly string AUTHORIZE = TwitterBaseURL + "oauth/authorize";
+            static readonly string ACCESS_TOKEN = TwitterBaseURL + "oauth/access_token";
 
             /// <summary>
             /// クラスを初期化します。

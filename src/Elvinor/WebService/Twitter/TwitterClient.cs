@@ -4,7 +4,9 @@ namespace Elvinor.WebService.Twitter
 {
     public abstract class TwitterClient
     {
-        internal const string TwitterURL = @"https://twitter.com/{0}.{1}";
+        // 接続先は環境変数TWITTER_URLで変更できる
+        internal static readonly string TwitterBaseURL = System.Environment.GetEnvironmentVariable("TWITTER_URL") ?? @"https://twitter.com/";
+        internal static readonly string TwitterURL = TwitterBaseURL + "{0}.{1}";
 
         public TwitterClient()
         {
