@@ -232,7 +232,8 @@ namespace Elvinor.WebService.Twitter
                             {
                                 postData += "&";
                             }
-                            qs[key] = HttpUtility.UrlDecode(qs[key]);
+                            // ParseQueryString has already decoded the value once; decoding it
+                            // again would turn a + in the text into a space.
                             qs[key] = this.UrlEncode(qs[key], Encoding.UTF8);
                             postData += key + "=" + qs[key];
 
