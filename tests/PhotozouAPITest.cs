@@ -7,7 +7,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// PhotozouAPI against the Photozou stand-in (tests/run.sh starts it).
+/// PhotozouAPI against the Photozou stand-in (stubs/with-stand-ins.sh starts it).
 /// </summary>
 public class PhotozouAPITest
 {

@@ -11,17 +11,17 @@ using PhotozouUploadPlugin;
 using Xunit;
 
 /// <summary>
-/// The plug-in as the host drives it, against both stand-ins (tests/run.sh starts them).
+/// The plug-in as the host drives it, against both stand-ins (stubs/with-stand-ins.sh starts them).
 /// </summary>
 public class PublishPluginTest
 {
-    const string Items =
-        "<ItemSet>" +
+    const string NewSession =
+        "<PhotoGalleryPublishSession><PublishParameters /><ItemSet>" +
         "<Item id=\"1\"><OriginalFileName>sunset.png</OriginalFileName><OriginalFileExtension>.PNG</OriginalFileExtension><PerceivedType>image</PerceivedType><Title>夕焼け</Title><KeywordSet><Keyword>空</Keyword><Keyword>夕方</Keyword></KeywordSet></Item>" +
         "<Item id=\"2\"><OriginalFileName>notes.txt</OriginalFileName><OriginalFileExtension>.txt</OriginalFileExtension><PerceivedType>document</PerceivedType><Title></Title><KeywordSet /></Item>" +
         "<Item id=\"3\"><OriginalFileName>scan.tif</OriginalFileName><OriginalFileExtension>.tif</OriginalFileExtension><PerceivedType>image</PerceivedType><Title></Title><KeywordSet /></Item>" +
         "<Item id=\"4\"><OriginalFileName>beach.jpg</OriginalFileName><OriginalFileExtension>.jpg</OriginalFileExtension><PerceivedType>image</PerceivedType><Title></Title><KeywordSet /></Item>" +
-        "</ItemSet>";
+        "</ItemSet></PhotoGalleryPublishSession>";
 
     readonly PhotozouUploadPlugin.PhotozouUploadPlugin plugin = new PhotozouUploadPlugin.PhotozouUploadPlugin();
     readonly XmlDocument session = new XmlDocument();
@@ -31,7 +31,7 @@ public class PublishPluginTest
 
     public PublishPluginTest()
     {
-        session.LoadXml("<PhotoGalleryPublishSession><PublishParameters />" + Items + "</PhotoGalleryPublishSession>");
+        session.LoadXml(NewSession);
     }
 
     static T Find<T>(Form form, string name) where T : Control
@@ -140,7 +140,7 @@ public class PublishPluginTest
         Assert.True(Configure("taro-pass", Choose(2002, true)));
         Assert.Equal("", prefilledMailAddress);
         string token = PhotozouUploadPluginSetting.SettingLoad(persist).TwitterOAuthAccessToken;
-        session.LoadXml("<PhotoGalleryPublishSession><PublishParameters />" + Items + "</PhotoGalleryPublishSession>");
+        session.LoadXml(NewSession);
         Album album = null;
         bool isTwitterPost = false;
 

@@ -6,7 +6,7 @@ using Elvinor.WebService.Twitter;
 using Xunit;
 
 /// <summary>
-/// OAuthTwitterClient against the Twitter stand-in (tests/run.sh starts it).
+/// OAuthTwitterClient against the Twitter stand-in (stubs/with-stand-ins.sh starts it).
 /// </summary>
 public class TwitterClientTest
 {

@@ -115,6 +115,14 @@ namespace PhotozouUploadPlugin
 		}
 
 		/// <summary>
+		/// 認証の失敗を表示する
+		/// </summary>
+		private void ShowTwitterError( Exception exception )
+		{
+			MessageBox.Show( "Twitterの認証に失敗しました。\nエラーメッセージ：" + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error );
+		}
+
+		/// <summary>
 		/// 認証ページをブラウザで開いて、PINを入力できるようにする
 		/// </summary>
 		private void AuthorizeButton_Click( object sender, EventArgs e )
@@ -135,7 +143,7 @@ namespace PhotozouUploadPlugin
 			}
 			catch ( Exception exception )
 			{
-				MessageBox.Show( "Twitterの認証に失敗しました。\nエラーメッセージ：" + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error );
+				ShowTwitterError( exception );
 				return;
 			}
 
@@ -160,7 +168,7 @@ namespace PhotozouUploadPlugin
 			}
 			catch ( Exception exception )
 			{
-				MessageBox.Show( "Twitterの認証に失敗しました。\nエラーメッセージ：" + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error );
+				ShowTwitterError( exception );
 			}
 
 			ShowTwitterState();
