@@ -25,6 +25,7 @@ public class LibraryRulesTest
     {
         [Description("一")] One = 1,
         Two = 2,
+        Second = 2,
     }
 
     [Fact]
@@ -34,6 +35,7 @@ public class LibraryRulesTest
         Assert.Equal(new Enum[] { Access.None }, Access.None.GetFlagList());
         Assert.Empty(((NoZero)0).GetFlagList());
         Assert.Equal(new Enum[] { NoZero.One }, ((NoZero)5).GetFlagList());
+        Assert.Equal(new Enum[] { NoZero.Two, NoZero.One }, ((NoZero)3).GetFlagList());
     }
 
     [Fact]

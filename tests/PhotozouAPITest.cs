@@ -41,12 +41,14 @@ public class PhotozouAPITest
         int before = api.GetPhotoAlbumList()[0].PhotoNum;
 
         var result = api.PhotoAdd(new MemoryStream(Encoding.ASCII.GetBytes("\r\n--not-a-boundary\r\n")), "海.jpg", "image/jpeg", "2001", "海の写真", new[] { "海", "", "夏" });
+        var untagged = api.PhotoAdd(new MemoryStream(new byte[] { 1 }), "空.png", "image/png", "2001", null, new[] { "", null });
 
         Assert.Matches(@"^http://photozou\.jp/photo/show/1001/\d+$", result["url"]);
         Assert.EndsWith("/" + result["photo_id"], result["url"]);
         Assert.Contains("large", result["large_tag"]);
         Assert.Contains("medium", result["medium_tag"]);
-        Assert.Equal(before + 1, api.GetPhotoAlbumList()[0].PhotoNum);
+        Assert.NotEqual(result["photo_id"], untagged["photo_id"]);
+        Assert.Equal(before + 2, api.GetPhotoAlbumList()[0].PhotoNum);
     }
 
     [Fact]

@@ -61,6 +61,10 @@ public class TwitterClientTest
         Status read = client.API_Statuses_UserTimeline().StatusList[0];
         Assert.Equal(posted.ID, read.ID);
         Assert.Equal(posted.Text, read.Text);
+
+        var oAuth = new OAuthTwitterClient.OAuthTwitter(ConsumerKey, ConsumerSecret) { Token = client.OAuthAccessToken, TokenSecret = client.OAuthAccessTokenSecret };
+        string reply = oAuth.OAuthWebRequest2(Method.POST, string.Format(TwitterClient.TwitterURL, "statuses/update", "xml"), "status=" + System.Uri.EscapeDataString("1+1=2"));
+        Assert.Equal("1+1=2", new Status(reply).Text);
     }
 
     [Fact]

@@ -27,17 +27,24 @@ namespace Elvinor
 
 			foreach ( Enum bitValue in value.GetFlagList() )
 			{
-				// 既に取ってたら、先頭に', 'の文字列を差し込む
-				if ( isFirst == false )
+				FieldInfo fieldInfo = bitValue.GetType().GetField( bitValue.ToString() );
+
+				// 定義されていない値にはフィールドがない
+				if ( fieldInfo == null )
 				{
-					stringBuilder.Insert( 0, ", " );
+					continue;
 				}
 
-				FieldInfo fieldInfo = bitValue.GetType().GetField( bitValue.ToString() );
 				DescriptionAttribute[] descriptions = ( DescriptionAttribute[] )fieldInfo.GetCustomAttributes( typeof( DescriptionAttribute ), false );
 
 				if ( descriptions.Length > 0 )
 				{
+					// 既に取ってたら、先頭に', 'の文字列を差し込む
+					if ( isFirst == false )
+					{
+						stringBuilder.Insert( 0, ", " );
+					}
+
 					stringBuilder.Insert( 0, descriptions[0].Description );
 					isFirst = false;
 				}
@@ -97,10 +104,10 @@ namespace Elvinor
 				// TypeCodeに型キャストされた値でキーバリュー型を作る
 				Dictionary<Enum, ulong> dictionary = new Dictionary<Enum, ulong>();
 
-				// Dictionary.Add throws on enums with two names for the same value.
+				// 同じ値に名前が2つあっても、値ごとに1つだけ入れる
 				foreach ( Enum enumerateValue in Enum.GetValues( type ) )
 				{
-					dictionary.Add( enumerateValue, ToUInt64( enumerateValue ) );
+					dictionary[enumerateValue] = ToUInt64( enumerateValue );
 				}
 
 				// 一応入れ物を生成しておく

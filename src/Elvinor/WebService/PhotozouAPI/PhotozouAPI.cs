@@ -179,8 +179,6 @@ namespace Elvinor.WebService.PhotozouAPI
 			// タグが複数あることもある
 			if ( tags != null )
 			{
-				// If tags holds only empty strings, the builder is empty and Remove throws an
-				// ArgumentOutOfRangeException.
 				StringBuilder tagListBuilder = new StringBuilder();
 
 				foreach ( string tag in tags )
@@ -191,8 +189,11 @@ namespace Elvinor.WebService.PhotozouAPI
 					}
 				}
 
-				// 最後のスペースは削除
-				tagListBuilder.Remove( tagListBuilder.Length - 1, 1 );
+				// 最後のスペースは削除（空のタグだけなら何もない）
+				if ( tagListBuilder.Length > 0 )
+				{
+					tagListBuilder.Remove( tagListBuilder.Length - 1, 1 );
+				}
 
 				stringBuilder.AppendFormat( "--{0}\r\n", boundary );
 				stringBuilder.AppendFormat( "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n", "tag", tagListBuilder.ToString() );

@@ -328,7 +328,7 @@ namespace Elvinor.WebService.Twitter
                             {
                                 postData += "&";
                             }
-                            qs[key] = HttpUtility.UrlDecode(qs[key]);
+                            // ParseQueryString has already decoded the value once.
                             qs[key] = this.UrlEncode(qs[key]);
                             postData += key + "=" + qs[key];
 
@@ -377,7 +377,8 @@ namespace Elvinor.WebService.Twitter
                 //Convert the querystring to postData
                 if (method == Method.POST)
                 {
-                    postData += querystring;
+                    // The signed query string already holds the parameters, so it replaces postData.
+                    postData = querystring;
                     querystring = "";
                 }
 
