@@ -17,11 +17,11 @@ namespace Elvinor.XML
         {
             // Only direct children are searched. Example: for <u><geo/></u> and name "geo" the
             // result is "", or defaultValue when isNullOrEmpty is true.
-            XElement childElment = element.Element(name);
-            if (childElment == null)
+            XElement childElement = element.Element(name);
+            if (childElement == null)
                 return defaultValue;
             // Value joins the text of all descendants, so nested markup comes back as plain text.
-            string result = (childElment).Value;
+            string result = childElement.Value;
             if (isNullOrEmpty && string.IsNullOrEmpty(result))
                 return defaultValue;
 
@@ -40,10 +40,10 @@ namespace Elvinor.XML
         {
             // On a document, Element sees only the root, so name must be the root element's own
             // name.
-            XElement childElment = element.Element(name);
-            if (childElment == null)
+            XElement childElement = element.Element(name);
+            if (childElement == null)
                 return defaultValue;
-            string result = (childElment).Value;
+            string result = childElement.Value;
             if (isNullOrEmpty && string.IsNullOrEmpty(result))
                 return defaultValue;
 
