@@ -182,7 +182,7 @@ namespace PhotozouUploadPlugin
 			XDocument session = XDocument.Parse( sessionXml.InnerXml );
 
 			// idが同一のものを探す
-			XElement item = session.Elements( "PhotoGalleryPublishSession" ).Elements( "ItemSet" ).Elements( "Item" ).Where( item1 => item1.Attribute( "id" ).Value == mediaObjectId ).First();
+			XElement item = session.Elements( "PhotoGalleryPublishSession" ).Elements( "ItemSet" ).Elements( "Item" ).Where( element => element.Attribute( "id" ).Value == mediaObjectId ).First();
 
 			string extension = null;
 
@@ -245,7 +245,7 @@ namespace PhotozouUploadPlugin
 				// An empty KeywordSet leaves tags null, so PhotoAdd sends no tag field.
 				if ( item.Element( "KeywordSet" ).IsEmpty == false )
 				{
-					tags = item.Element( "KeywordSet" ).Elements( "Keyword" ).Select( item1 => item1.Value ).ToArray();
+					tags = item.Element( "KeywordSet" ).Elements( "Keyword" ).Select( keyword => keyword.Value ).ToArray();
 				}
 
 				PhotozouAPI photozouAPI = new PhotozouAPI( sessionRoot.Element( "MailAddress" ).Value, sessionRoot.Element( "Password" ).Value );
@@ -451,13 +451,13 @@ namespace PhotozouUploadPlugin
 		/// 例外情報をダイアログで表示します
 		/// </summary>
 		/// <param name="message">表示するときのエラーメッセージ</param>
-		/// <param name="excepiton">捕まえた内部エラー</param>
-		private void ShowErrorMessageBox( string message, Exception excepiton )
+		/// <param name="exception">捕まえた内部エラー</param>
+		private void ShowErrorMessageBox( string message, Exception exception )
 		{
 			string format = "{0}\n\n・詳細メッセージ\n{1}";
 
 			MessageBox.Show(
-				string.Format( format, message, excepiton.Message, excepiton.StackTrace ),
+				string.Format( format, message, exception.Message, exception.StackTrace ),
 				"Error",
 				MessageBoxButtons.OK,
 				MessageBoxIcon.Error

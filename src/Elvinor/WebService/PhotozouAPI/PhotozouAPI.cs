@@ -361,20 +361,20 @@ namespace Elvinor.WebService.PhotozouAPI
 		/// <summary>
 		/// エラーを受信する
 		/// </summary>
-		/// <param name="ee">WebException</param>
+		/// <param name="webException">WebException</param>
 		/// <returns>取得した文字列</returns>
-		private string GetWebException( WebException ee )
+		private string GetWebException( WebException webException )
 		{
 			// 返ってくる内容pageがない場合は、そのままエラーを返す
-			if ( ee.Response == null || ee.Response.ContentLength == 0 )
+			if ( webException.Response == null || webException.Response.ContentLength == 0 )
 			{
-				// Rethrows the original WebException when there is no body to parse; "throw ee"
-				// resets its stack trace.
-				throw ee;
+				// Rethrows the original WebException when there is no body to parse;
+				// "throw webException" resets its stack trace.
+				throw webException;
 			}
 
 			// 受信したエラーのデータを返す
-			using ( StreamReader stream = new StreamReader( ee.Response.GetResponseStream() ) )
+			using ( StreamReader stream = new StreamReader( webException.Response.GetResponseStream() ) )
 			{
 				return stream.ReadToEnd();
 			}

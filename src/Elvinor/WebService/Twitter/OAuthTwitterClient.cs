@@ -406,7 +406,7 @@ namespace Elvinor.WebService.Twitter
             //リクエスト用のデータを生成する。
             StringBuilder postData = new StringBuilder();
             //データを生成し始める
-            foreach (KeyValuePair<string, string> key in postDataList)
+            foreach (KeyValuePair<string, string> pair in postDataList)
             {
                 //最初の場合は省略
                 if (postData.Length > 0)
@@ -418,7 +418,7 @@ namespace Elvinor.WebService.Twitter
                 // Keys and values are joined as they stand, with no encoding. Any value that needs
                 // encoding is encoded by the caller, as API_Statuses_Update does. Pairs appear in
                 // the dictionary's enumeration order.
-                postData.AppendFormat("{0}={1}", key.Key, key.Value);
+                postData.AppendFormat("{0}={1}", pair.Key, pair.Value);
             }
 
 
