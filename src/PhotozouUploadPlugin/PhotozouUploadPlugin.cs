@@ -379,7 +379,7 @@ namespace PhotozouUploadPlugin
 
 			// The post is sent only from the call handling the last item in the ItemSet, so
 			// exactly one post is made per job.
-			string lastMediaObjectId = session.Elements( "PhotoGalleryPublishSession" ).Elements( "ItemSet" ).Elements( "Item" ).Select( item => item ).Last().Attribute( "id" ).Value;
+			string lastMediaObjectId = session.Elements( "PhotoGalleryPublishSession" ).Elements( "ItemSet" ).Elements( "Item" ).Last().Attribute( "id" ).Value;
 
 			if ( lastMediaObjectId != mediaObjectId )
 			{

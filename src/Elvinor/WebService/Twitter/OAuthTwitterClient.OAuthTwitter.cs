@@ -211,7 +211,6 @@ namespace Elvinor.WebService.Twitter
             {
                 string outUrl = "";
                 string querystring = "";
-                string ret = "";
 
                 //Setup postData for signing.
                 //Add the postData to the querystring.
@@ -292,9 +291,7 @@ namespace Elvinor.WebService.Twitter
 
                 // WebRequest writes a body only for POST. A GET sent from here carries only what
                 // is in outUrl, so postData given with GET is not sent.
-                ret = WebRequest(method, outUrl + querystring, postData);
-
-                return ret;
+                return WebRequest(method, outUrl + querystring, postData);
             }
 
             /// <summary>
@@ -308,7 +305,6 @@ namespace Elvinor.WebService.Twitter
             {
                 string outUrl = "";
                 string querystring = "";
-                string ret = "";
 
                 //Setup postData for signing.
                 //Add the postData to the querystring.
@@ -387,9 +383,7 @@ namespace Elvinor.WebService.Twitter
                     outUrl += "?";
                 }
 
-                ret = WebRequest(method, outUrl + querystring, postData);
-
-                return ret;
+                return WebRequest(method, outUrl + querystring, postData);
             }
 
             /// <summary>

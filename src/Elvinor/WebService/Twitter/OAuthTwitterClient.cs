@@ -428,10 +428,8 @@ namespace Elvinor.WebService.Twitter
             // POST goes through OAuthWebRequest, which turns the signed parameters into the body.
             // Other methods use OAuthWebRequest2, the only one that puts parameters on the URL for
             // GET. OAuthWebRequest would send a GET without them.
-            var result = (accessMethod == Method.POST) ? oAuth.OAuthWebRequest(accessMethod, url, postData.ToString()) :
+            return (accessMethod == Method.POST) ? oAuth.OAuthWebRequest(accessMethod, url, postData.ToString()) :
                 oAuth.OAuthWebRequest2(accessMethod, url, postData.ToString());
-
-            return result;
         }
 
 

@@ -22,7 +22,7 @@ namespace Elvinor.WebService.Twitter
 
             // ToArray runs the query once, so every Status is parsed here and a malformed entry
             // throws now.
-            StatusList = array.ToArray<Status>();
+            StatusList = array.ToArray();
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace Elvinor.WebService.Twitter
             Protected = bool.Parse (Elvinor.XML.XML.GetElementValue(XElement, "protected", bool.FalseString, true));
             // The counts have no fallback: an absent element throws NullReferenceException, and
             // empty or non-numeric text throws FormatException.
-            FollowersCount =int.Parse( (XElement.Element("followers_count").Value));
+            FollowersCount =int.Parse( XElement.Element("followers_count").Value);
             ProfileBackgroundColor = XElement.Element("profile_background_color").Value;
             ProfileTextColor = XElement.Element("profile_text_color").Value;
             ProfileLinkColor = XElement.Element("profile_link_color").Value;
