@@ -61,7 +61,19 @@ public class PublishPluginTest
                     }
                     else if (form is SettingForm)
                     {
-                        setting((SettingForm)form);
+                        // Answered after this tick, so that the timer can close a message box that a
+                        // step opens; a step that throws cancels the dialog instead of leaving it open.
+                        form.BeginInvoke((Action)(() =>
+                        {
+                            try
+                            {
+                                setting((SettingForm)form);
+                            }
+                            catch (Exception)
+                            {
+                                form.Close();
+                            }
+                        }));
                     }
                     else
                     {
@@ -155,6 +167,13 @@ public class PublishPluginTest
         Assert.Equal(2002, album.AlbumID);
         Assert.True(isTwitterPost);
         Assert.Equal(token, Parameters().Element("TwitterOAuthAccessToken").Value);
+
+        // Authorizing again over the saved token gives a new one.
+        session.LoadXml(NewSession);
+        Assert.True(Configure("taro-pass", Choose(2002, true)));
+        Assert.Empty(messageBoxes);
+        Assert.StartsWith("5001-", PhotozouUploadPluginSetting.SettingLoad(persist).TwitterOAuthAccessToken);
+        Assert.NotEqual(token, PhotozouUploadPluginSetting.SettingLoad(persist).TwitterOAuthAccessToken);
     }
 
     [Fact]

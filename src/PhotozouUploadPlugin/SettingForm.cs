@@ -20,6 +20,7 @@ namespace PhotozouUploadPlugin
 		private TextBox urlTextBox;
 		private TextBox pinTextBox;
 		private Button pinButton;
+		private OAuthTwitterClient authorizingClient;
 
 		/// <summary>
 		/// アルバムの一覧を取得してダイアログを生成する
@@ -129,7 +130,9 @@ namespace PhotozouUploadPlugin
 		{
 			try
 			{
-				string url = TwitterClient.GetOAuthToken();
+				// リクエストトークンは保存済みのトークンを使わず、コンシューマーキーだけで取得する
+				authorizingClient = new OAuthTwitterClient( Properties.Resources.TwitterConsumerKey, Properties.Resources.TwitterConsumerSecret );
+				string url = authorizingClient.GetOAuthToken();
 
 				if ( url == null )
 				{
@@ -164,7 +167,8 @@ namespace PhotozouUploadPlugin
 		{
 			try
 			{
-				TwitterClient.GetOAuthAccessTokenWithPIN( pinTextBox.Text.Trim() );
+				authorizingClient.GetOAuthAccessTokenWithPIN( pinTextBox.Text.Trim() );
+				TwitterClient = authorizingClient;
 			}
 			catch ( Exception exception )
 			{
