@@ -172,8 +172,9 @@ public class PublishPluginTest
         session.LoadXml(NewSession);
         Assert.True(Configure("taro-pass", Choose(2002, true)));
         Assert.Empty(messageBoxes);
-        Assert.StartsWith("5001-", PhotozouUploadPluginSetting.SettingLoad(persist).TwitterOAuthAccessToken);
-        Assert.NotEqual(token, PhotozouUploadPluginSetting.SettingLoad(persist).TwitterOAuthAccessToken);
+        string newToken = PhotozouUploadPluginSetting.SettingLoad(persist).TwitterOAuthAccessToken;
+        Assert.StartsWith("5001-", newToken);
+        Assert.NotEqual(token, newToken);
     }
 
     [Fact]
